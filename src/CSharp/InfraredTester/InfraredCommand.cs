@@ -1,0 +1,10 @@
+namespace DrateNia.Infrared
+{
+	public abstract class InfraredCommand : BitStream
+	{
+		protected InfraredCommand()
+			: base()
+		{
+		}
+	}
+}
