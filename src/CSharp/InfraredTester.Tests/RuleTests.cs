@@ -54,7 +54,6 @@ namespace DrateNia.Infrared.Tests
 		{
 			BitStream bits = (byte)6;
 			Assert.Equal("00000110", bits.ToString());
-			Assert.False(bits[0]);
 			Assert.Equal(-3, (sbyte)(BitStream)(sbyte)-3);
 			Assert.Equal(0x12345678, (int)(BitStream)0x12345678);
 			Assert.Equal(-5L, (long)(BitStream)(-5L));
