@@ -19,7 +19,7 @@ namespace DrateNia.Infrared.Protocols
 			}
 		}
 
-		public bool Repeat
+		public bool Toggle
 		{
 			get
 			{
@@ -29,7 +29,7 @@ namespace DrateNia.Infrared.Protocols
 
 		public override string ToString()
 		{
-			return string.Format("Address={0}, Command={1}, Repeat={2}", Address, Command, Repeat);
+			return string.Format("Address={0}, Command={1}, Repeat={2}", Address, Command, Toggle);
 		}
 	}
 }

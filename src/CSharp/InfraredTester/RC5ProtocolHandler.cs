@@ -56,20 +56,20 @@ namespace DrateNia.Infrared.Protocols
 
 				if (Command.Count == 14)
 				{
-					RC5Command commandWithoutStartBit = Command;
+					RC5Command receivedCommand = Command;
 					Command = null;
 
 					double repeatTime = RepeatTimer.ElapsedTicks / (double)Stopwatch.Frequency;
-					if (LastCommand != commandWithoutStartBit || repeatTime > RepeatCommandMaxLength)
+					if (LastCommand != receivedCommand || repeatTime > RepeatCommandMaxLength)
 					{
 						LastCommandRepeatCount = 0;
-						LastCommand = commandWithoutStartBit;
+						LastCommand = receivedCommand;
 					}
 
 					RepeatTimer.Reset();
 					RepeatTimer.Start();
 
-					OnCommandReceived(new InfraredCommandReceivedEventArgs(commandWithoutStartBit, ++LastCommandRepeatCount));
+					OnCommandReceived(new InfraredCommandReceivedEventArgs(receivedCommand, ++LastCommandRepeatCount));
 				}
 			}
 		}
