@@ -55,7 +55,7 @@ namespace DrateNia.Infrared.Protocols
 		{
 			get
 			{
-				return (byte)(Device ^ SubDevice ^ Command) == (byte)Checksum;
+				return (Device ^ SubDevice ^ Command) == Checksum;
 			}
 		}
 

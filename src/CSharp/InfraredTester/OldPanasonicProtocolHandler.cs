@@ -68,15 +68,13 @@ namespace DrateNia.Infrared.Protocols
 						{
 							if (Command.GetRange(0, 11) == ~Command.GetRange(11, 11))
 							{
-								OldPanasonicCommand newCommand = Command;
-
-								if (newCommand != LastCommand || (RepeatTimer.ElapsedTicks / (double)Stopwatch.Frequency) > RepeatCommandMaxLength)
+								if (Command != LastCommand || (RepeatTimer.ElapsedTicks / (double)Stopwatch.Frequency) > RepeatCommandMaxLength)
 								{
-									LastCommand = newCommand;
+									LastCommand = Command;
 									LastCommandRepeatCount = 0;
 								}
 
-								OnCommandReceived(new InfraredCommandReceivedEventArgs(newCommand, ++LastCommandRepeatCount));
+								OnCommandReceived(new InfraredCommandReceivedEventArgs(Command, ++LastCommandRepeatCount));
 
 								RepeatTimer.Reset();
 								RepeatTimer.Start();
